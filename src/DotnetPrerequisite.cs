@@ -44,7 +44,7 @@ namespace DotNetVersion
 
         public override void Prepare()
         {
-            base.Configuration.Xml.Save(Path.Combine(Configuration.Context.ArchiveDirectory, Configuration.Name + ".sspf"));
+            Configuration.Xml.Save(Path.Combine(Configuration.Context.ArchiveDirectory, Configuration.Name + ".sspf"));
 
             File.Copy(
                 Assembly.GetExecutingAssembly().Location,
@@ -66,7 +66,7 @@ namespace DotNetVersion
             get
             {
                 return string.Format(
-                    base.Configuration.GetTranslationOrDefault("Min_Dotnet_Version"), 
+                    Configuration.GetTranslationOrDefault("Min_Dotnet_Version"), 
                     Configuration.GetTranslationOrDefault("dotnet_" + VersionRequired));
             }
         }
