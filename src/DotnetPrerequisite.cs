@@ -19,7 +19,7 @@ namespace DotNetVersion
     }
 
     [XmlRoot("prerequisiteObject", Namespace = "http://sharpsetup.eu/schemas/prerequisite/2011")]
-    [PrerequisiteIdAttribute("dotnetVersion", "Dotnet")]
+    [PrerequisiteId("dotnetVersion", "Dotnet")]
     public class DotnetPrerequisite : PrerequisiteBase
     {
         [TypeConverter(typeof(DescriptionAttributeEnumTypeConverter_DotnetVersion))]
